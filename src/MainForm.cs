@@ -686,7 +686,7 @@ namespace SimpleMessageFilter
 					TreeNode p = n.Parent;
 					// When children are kept, each one is inserted at n's current index, which
 					// moves n down by one each time, so the children keep their order and stay
-					// ahead of n.
+					// ahead of n, which is then removed.
 					while (n.Nodes.Count > 0) {
 						TreeNode n2 = n.Nodes[0];
 						n2.Remove();
@@ -695,6 +695,7 @@ namespace SimpleMessageFilter
 						else
 							p.Nodes.Insert(n.Index, n2);
 					}
+					n.Remove();
 					break;
 				case DialogResult.Cancel:
 					return;
@@ -711,9 +712,8 @@ namespace SimpleMessageFilter
 			tv.Focus();
 			DragDropEffects effect = tv.DoDragDrop(e.Item, DragDropEffects.All);
 			if ((effect & DragDropEffects.Move) == DragDropEffects.Move) {
-				// This removes only from the root collection; it acts on e.Item, which is the node
-				// that was dragged.
-				tv.Nodes.Remove((TreeNode) e.Item);
+				// The dragged node itself is removed, wherever it stands in the tree.
+				((TreeNode) e.Item).Remove();
 				this.MarkDirty();
 			}
 		}
@@ -1181,8 +1181,8 @@ namespace SimpleMessageFilter
 				return;
 			TreeNode start = n;
 			while (true) {
-				// The walk wraps past the end back to TopNode and stops when it returns to the
-				// start, so it visits every node at most once. A leaf whose count is zero, meaning
+				// The walk wraps past the end back to the first node and stops when it returns to
+				// the start, so it visits every node at most once. A leaf whose count is zero, meaning
 				// it matched nothing, is selected.
 				n = NextNode(n, true);
 				if (n == start)
@@ -1207,8 +1207,8 @@ namespace SimpleMessageFilter
 			TreeNode parent = node.Parent;
 			if (parent != null)
 				return NextNode(parent, false);
-			// Past the last root node the walk wraps to TopNode, which is the first visible node.
-			return this.treeView1.TopNode;
+			// Past the last root node the walk wraps to the first node of the tree.
+			return this.treeView1.Nodes[0];
 		}
 		#endregion
 
