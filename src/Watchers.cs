@@ -34,9 +34,9 @@ namespace SimpleMessageFilter
 				this.watchers.Clear();
 				this.path = string.IsNullOrWhiteSpace(value) ? "" : System.IO.Path.GetFullPath(value);
 				// An empty path, or one whose folder does not exist, is kept, but nothing is watched.
-				if (this.path == "" || !Directory.Exists(System.IO.Path.GetDirectoryName(this.path)))
+				string dir = (this.path == "") ? null : System.IO.Path.GetDirectoryName(this.path);
+				if (!Directory.Exists(dir))
 					return;
-				string dir = System.IO.Path.GetDirectoryName(this.path);
 				for (int i = 0; i < this.extentions.Length; ++i) {
 					FileSystemWatcher w = new FileSystemWatcher(dir, System.IO.Path.GetFileName(this.ReportFileName(i)));
 					w.NotifyFilter = NotifyFilters.FileName | NotifyFilters.LastWrite | NotifyFilters.Size;
