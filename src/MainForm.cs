@@ -574,12 +574,15 @@ namespace SimpleMessageFilter
 			this.watchers.EnableRaisingEvents = false;
 			this.textBox1.Text = "noname.syr";
 			this.treeView1.Nodes.Clear();
+			this.lastSelected = null;
 			this.listBox1.Items.Clear();
 			this.textBox2.Text = "";
 			this.textBoxFilter.Text = "";
 		}
 
 		private void OpenDocument(string name) {
+			if (!this.CheckSaveData())
+				return;
 			string rn = this.textBox1.Text;
 			if (this.document.Load(name, ref rn, this.treeView1.Nodes)) {
 				this.textBox1.Text = rn;
@@ -814,6 +817,7 @@ namespace SimpleMessageFilter
 						tv.SelectedNode = newnode;
 					}
 				}
+				this.MarkDirty();
 		    } else
 		        e.Effect = DragDropEffects.None;
 		}
@@ -840,6 +844,7 @@ namespace SimpleMessageFilter
 			p.Nodes.Add(n);
 			p.Expand();
 			this.treeView1.SelectedNode = after;
+			this.MarkDirty();
 		}
 
 		private void treeView1_BeforeLabelEdit(object sender, NodeLabelEditEventArgs e) {
@@ -850,6 +855,9 @@ namespace SimpleMessageFilter
 
 		private void treeView1_AfterLabelEdit(object sender, NodeLabelEditEventArgs e) {
 			this.deleteToolStripMenuItem.ShortcutKeys = Keys.Delete;
+			// A cancelled edit gives no label and changes nothing.
+			if (e.Label != null)
+				this.MarkDirty();
 		}
 		#endregion
 

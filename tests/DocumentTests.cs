@@ -37,6 +37,12 @@ namespace SimpleMessageFilter.Tests
 			Assert.Equal(Describe(Ui.Nodes(form)), Describe(Ui.Nodes(other)));
 			Assert.Equal(Path.Combine(dir, "top.syr"), Ui.Get<TextBox>(other, "textBox1").Text);
 			Assert.Equal("a.filter", other.Text);
+
+			// Opening over unsaved changes asks first, and Cancel keeps them.
+			Ui.Nodes(other).Clear();
+			Ui.Call(other, "MarkDirty");
+			Ui.Answer(DialogResult.Cancel, () => Ui.Call(other, "OpenDocument", file));
+			Assert.Empty(Ui.Nodes(other));
 			form.Dispose();
 			other.Dispose();
 		}

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -56,10 +57,16 @@ namespace SimpleMessageFilter.Tests
 			tree.SelectedNode = a;
 			Ui.Call(form, "buttonIndent_Click", null, EventArgs.Empty);
 			Assert.Equal(new[] { "a", "item", "b" }, Ui.Names(tree.Nodes));
+			Ui.Call(form, "RemoveDirty");
 			tree.SelectedNode = tree.Nodes[1];
 			Ui.Call(form, "buttonIndent_Click", null, EventArgs.Empty);
 			Assert.Equal(new[] { "a", "b" }, Ui.Names(tree.Nodes));
 			Assert.Equal(new[] { "item" }, Ui.Names(a.Nodes));
+			Assert.EndsWith("*", form.Text);
+
+			Ui.Call(form, "RemoveDirty");
+			Ui.Call(form, "treeView1_AfterLabelEdit", tree, new NodeLabelEditEventArgs(b, "renamed"));
+			Assert.EndsWith("*", form.Text);
 
 			tree.SelectedNode = b;
 			Ui.Get<TextBox>(form, "textBoxFilter").Text = "^WARNING";
@@ -98,6 +105,23 @@ namespace SimpleMessageFilter.Tests
 			Task search = Task.Run(() => Ui.Call(form, "button2_Click", null, EventArgs.Empty));
 			Assert.True(search.Wait(10000), "Search Invalid did not return");
 			Assert.Same(parent.Nodes[1], tree.SelectedNode);
+			form.Dispose();
+		}
+
+		[Fact]
+		public void ACopyDropOnARowAddsACloneAsItsChild() {
+			MainForm form = Ui.Start();
+			TreeView tree = Ui.Get<TreeView>(form, "treeView1");
+			TreeNode dest = tree.Nodes.Add("dest");
+			TreeNode src = tree.Nodes.Add("src");
+			Ui.Get<TabControl>(form, "tabControl1").SelectedIndex = 1;
+			Point mid = tree.PointToScreen(new Point(dest.Bounds.Left + 2, dest.Bounds.Top + dest.Bounds.Height / 2));
+
+			Ui.Call(form, "treeView1_DragDrop", tree, new DragEventArgs(new DataObject(src), 8, mid.X, mid.Y,
+				DragDropEffects.All, DragDropEffects.Copy));
+			Assert.Equal(new[] { "dest", "src" }, Ui.Names(tree.Nodes));
+			Assert.Equal(new[] { "src" }, Ui.Names(dest.Nodes));
+			Assert.EndsWith("*", form.Text);
 			form.Dispose();
 		}
 
