@@ -26,7 +26,6 @@ namespace SimpleMessageFilter
 			nodes.AddRange(loaded);
 			reportFileName = (string) root.Attribute("report") ?? "";
 			this.FileName = name;
-			this.Dirty = false;
 			return true;
 		}
 
