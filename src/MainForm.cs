@@ -41,7 +41,7 @@ namespace SimpleMessageFilter
 		#region Windows Form Designer generated code
 		private IContainer components;
 		private TabControl tabControl1;
-		private TabPage tabPage2;
+		private TabPage tabPageResult;
 		private SplitContainer splitContainer1;
 		private ListBox listBox1;
 		private Button button1;
@@ -49,7 +49,7 @@ namespace SimpleMessageFilter
 		private TextBox textBox1;
 		private TextBox textBox2;
 		private OpenFileDialog openFileDialog1;
-		private TabPage tabPage1;
+		private TabPage tabPageFilters;
 		private SplitContainer splitContainer2;
 		private Button buttonDeleteFilter;
 		private Button buttonNewFilter;
@@ -58,7 +58,7 @@ namespace SimpleMessageFilter
 		private ContextMenuStrip contextMenuStrip1;
 		private ToolStripMenuItem newToolStripMenuItem;
 		private ToolStripMenuItem deleteToolStripMenuItem;
-		private ToolStripMenuItem downToolStripMenuItem;
+		private ToolStripMenuItem indentToolStripMenuItem;
 		private MenuStrip menuStrip1;
 		private ToolStripMenuItem newToolStripMenuItem1;
 		private ToolStripMenuItem recentToolStripMenuItem;
@@ -83,7 +83,7 @@ namespace SimpleMessageFilter
 		private void InitializeComponent() {
 			this.components = new Container();
 			this.tabControl1 = new TabControl();
-			this.tabPage2 = new TabPage();
+			this.tabPageResult = new TabPage();
 			this.splitContainer1 = new SplitContainer();
 			this.listBox1 = new ListBox();
 			this.contextMenuStrip2 = new ContextMenuStrip(this.components);
@@ -92,7 +92,7 @@ namespace SimpleMessageFilter
 			this.label1 = new Label();
 			this.textBox1 = new TextBox();
 			this.textBox2 = new TextBox();
-			this.tabPage1 = new TabPage();
+			this.tabPageFilters = new TabPage();
 			this.splitContainer2 = new SplitContainer();
 			this.buttonIndent = new Button();
 			this.buttonDeleteFilter = new Button();
@@ -101,7 +101,7 @@ namespace SimpleMessageFilter
 			this.contextMenuStrip1 = new ContextMenuStrip(this.components);
 			this.newToolStripMenuItem = new ToolStripMenuItem();
 			this.deleteToolStripMenuItem = new ToolStripMenuItem();
-			this.downToolStripMenuItem = new ToolStripMenuItem();
+			this.indentToolStripMenuItem = new ToolStripMenuItem();
 			this.textBoxFilter = new TextBox();
 			this.openFileDialog1 = new OpenFileDialog();
 			this.menuStrip1 = new MenuStrip();
@@ -115,13 +115,13 @@ namespace SimpleMessageFilter
 			this.openFileDialog2 = new OpenFileDialog();
 			this.button2 = new Button();
 			this.tabControl1.SuspendLayout();
-			this.tabPage2.SuspendLayout();
+			this.tabPageResult.SuspendLayout();
 			((ISupportInitialize) this.splitContainer1).BeginInit();
 			this.splitContainer1.Panel1.SuspendLayout();
 			this.splitContainer1.Panel2.SuspendLayout();
 			this.splitContainer1.SuspendLayout();
 			this.contextMenuStrip2.SuspendLayout();
-			this.tabPage1.SuspendLayout();
+			this.tabPageFilters.SuspendLayout();
 			((ISupportInitialize) this.splitContainer2).BeginInit();
 			this.splitContainer2.Panel1.SuspendLayout();
 			this.splitContainer2.Panel2.SuspendLayout();
@@ -133,8 +133,8 @@ namespace SimpleMessageFilter
 			// tabControl1
 			//
 			this.tabControl1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-			this.tabControl1.Controls.Add(this.tabPage2);
-			this.tabControl1.Controls.Add(this.tabPage1);
+			this.tabControl1.Controls.Add(this.tabPageResult);
+			this.tabControl1.Controls.Add(this.tabPageFilters);
 			this.tabControl1.Location = new Point(0, 29);
 			this.tabControl1.Name = "tabControl1";
 			this.tabControl1.SelectedIndex = 0;
@@ -142,16 +142,16 @@ namespace SimpleMessageFilter
 			this.tabControl1.TabIndex = 0;
 			this.tabControl1.SelectedIndexChanged += new EventHandler(this.tabControl1_SelectedIndexChanged);
 			//
-			// tabPage2
+			// tabPageResult
 			//
-			this.tabPage2.Controls.Add(this.splitContainer1);
-			this.tabPage2.Location = new Point(4, 22);
-			this.tabPage2.Name = "tabPage2";
-			this.tabPage2.Padding = new Padding(3);
-			this.tabPage2.Size = new Size(746, 394);
-			this.tabPage2.TabIndex = 1;
-			this.tabPage2.Text = "Result";
-			this.tabPage2.UseVisualStyleBackColor = true;
+			this.tabPageResult.Controls.Add(this.splitContainer1);
+			this.tabPageResult.Location = new Point(4, 22);
+			this.tabPageResult.Name = "tabPageResult";
+			this.tabPageResult.Padding = new Padding(3);
+			this.tabPageResult.Size = new Size(746, 394);
+			this.tabPageResult.TabIndex = 1;
+			this.tabPageResult.Text = "Result";
+			this.tabPageResult.UseVisualStyleBackColor = true;
 			//
 			// splitContainer1
 			//
@@ -236,16 +236,16 @@ namespace SimpleMessageFilter
 			this.textBox2.Size = new Size(740, 54);
 			this.textBox2.TabIndex = 20;
 			//
-			// tabPage1
+			// tabPageFilters
 			//
-			this.tabPage1.Controls.Add(this.splitContainer2);
-			this.tabPage1.Location = new Point(4, 22);
-			this.tabPage1.Name = "tabPage1";
-			this.tabPage1.Padding = new Padding(3);
-			this.tabPage1.Size = new Size(746, 394);
-			this.tabPage1.TabIndex = 2;
-			this.tabPage1.Text = "Filters";
-			this.tabPage1.UseVisualStyleBackColor = true;
+			this.tabPageFilters.Controls.Add(this.splitContainer2);
+			this.tabPageFilters.Location = new Point(4, 22);
+			this.tabPageFilters.Name = "tabPageFilters";
+			this.tabPageFilters.Padding = new Padding(3);
+			this.tabPageFilters.Size = new Size(746, 394);
+			this.tabPageFilters.TabIndex = 2;
+			this.tabPageFilters.Text = "Filters";
+			this.tabPageFilters.UseVisualStyleBackColor = true;
 			//
 			// splitContainer2
 			//
@@ -324,7 +324,7 @@ namespace SimpleMessageFilter
 			this.contextMenuStrip1.Items.AddRange(new ToolStripItem[] {
 				this.newToolStripMenuItem,
 				this.deleteToolStripMenuItem,
-				this.downToolStripMenuItem});
+				this.indentToolStripMenuItem});
 			this.contextMenuStrip1.Name = "contextMenuStrip1";
 			this.contextMenuStrip1.Size = new Size(184, 92);
 			//
@@ -344,13 +344,13 @@ namespace SimpleMessageFilter
 			this.deleteToolStripMenuItem.Text = "Delete";
 			this.deleteToolStripMenuItem.Click += new EventHandler(this.bFilterDelete_Click);
 			//
-			// downToolStripMenuItem
+			// indentToolStripMenuItem
 			//
-			this.downToolStripMenuItem.Name = "downToolStripMenuItem";
-			this.downToolStripMenuItem.ShortcutKeys = Keys.Control | Keys.Right;
-			this.downToolStripMenuItem.Size = new Size(183, 22);
-			this.downToolStripMenuItem.Text = "Indent";
-			this.downToolStripMenuItem.Click += new EventHandler(this.buttonIndent_Click);
+			this.indentToolStripMenuItem.Name = "indentToolStripMenuItem";
+			this.indentToolStripMenuItem.ShortcutKeys = Keys.Control | Keys.Right;
+			this.indentToolStripMenuItem.Size = new Size(183, 22);
+			this.indentToolStripMenuItem.Text = "Indent";
+			this.indentToolStripMenuItem.Click += new EventHandler(this.buttonIndent_Click);
 			//
 			// textBoxFilter
 			//
@@ -467,10 +467,10 @@ namespace SimpleMessageFilter
 			this.Controls.Add(this.tabControl1);
 			this.Name = "MainForm";
 			this.Text = "Form1";
-			this.FormClosing += new FormClosingEventHandler(this.Form1_FormClosing);
-			this.Load += new EventHandler(this.Form1_Load);
+			this.FormClosing += new FormClosingEventHandler(this.MainForm_FormClosing);
+			this.Load += new EventHandler(this.MainForm_Load);
 			this.tabControl1.ResumeLayout(false);
-			this.tabPage2.ResumeLayout(false);
+			this.tabPageResult.ResumeLayout(false);
 			this.splitContainer1.Panel1.ResumeLayout(false);
 			this.splitContainer1.Panel1.PerformLayout();
 			this.splitContainer1.Panel2.ResumeLayout(false);
@@ -478,7 +478,7 @@ namespace SimpleMessageFilter
 			((ISupportInitialize) this.splitContainer1).EndInit();
 			this.splitContainer1.ResumeLayout(false);
 			this.contextMenuStrip2.ResumeLayout(false);
-			this.tabPage1.ResumeLayout(false);
+			this.tabPageFilters.ResumeLayout(false);
 			this.splitContainer2.Panel1.ResumeLayout(false);
 			this.splitContainer2.Panel2.ResumeLayout(false);
 			this.splitContainer2.Panel2.PerformLayout();
@@ -509,7 +509,7 @@ namespace SimpleMessageFilter
 		#endregion
 
 		#region From loaded to closed
-		private void Form1_Load(object sender, EventArgs e) {
+		private void MainForm_Load(object sender, EventArgs e) {
 			Settings s = Settings.Default;
 			s.Reload();
 			if (!s.MainFormBounds.IsEmpty)
@@ -522,7 +522,7 @@ namespace SimpleMessageFilter
 			this.OpenMostRecent();
 		}
 
-		private void Form1_FormClosing(object sender, FormClosingEventArgs e) {
+		private void MainForm_FormClosing(object sender, FormClosingEventArgs e) {
 			// Pending filter text is saved first, so CheckSaveData sees the real dirty state.
 			this.StoreFilterText();
 			if (!this.CheckSaveData()) {
@@ -998,7 +998,7 @@ namespace SimpleMessageFilter
 				created = this.CreateAFilterFromItem(item);
 			}
 			this.treeView1.SelectedNode = created;
-			this.tabControl1.SelectedTab = this.tabPage1;
+			this.tabControl1.SelectedTab = this.tabPageFilters;
 			this.MarkDirty();
 		}
 
