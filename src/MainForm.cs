@@ -43,10 +43,10 @@ namespace SimpleMessageFilter
 		private TabControl tabControl1;
 		private TabPage tabPageResult;
 		private SplitContainer splitContainer1;
-		private ListBox listBox1;
-		private Button button1;
+		private ListBox listBoxResult;
+		private Button buttonBrowseReportFile;
 		private Label label1;
-		private TextBox textBox1;
+		private TextBox textBoxReportFile;
 		private TextBox textBox2;
 		private OpenFileDialog openFileDialog1;
 		private TabPage tabPageFilters;
@@ -85,12 +85,12 @@ namespace SimpleMessageFilter
 			this.tabControl1 = new TabControl();
 			this.tabPageResult = new TabPage();
 			this.splitContainer1 = new SplitContainer();
-			this.listBox1 = new ListBox();
+			this.listBoxResult = new ListBox();
 			this.contextMenuStrip2 = new ContextMenuStrip(this.components);
 			this.createFiltersFromSelectedToolStripMenuItem = new ToolStripMenuItem();
-			this.button1 = new Button();
+			this.buttonBrowseReportFile = new Button();
 			this.label1 = new Label();
-			this.textBox1 = new TextBox();
+			this.textBoxReportFile = new TextBox();
 			this.textBox2 = new TextBox();
 			this.tabPageFilters = new TabPage();
 			this.splitContainer2 = new SplitContainer();
@@ -159,29 +159,29 @@ namespace SimpleMessageFilter
 			this.splitContainer1.Location = new Point(3, 3);
 			this.splitContainer1.Name = "splitContainer1";
 			this.splitContainer1.Orientation = Orientation.Horizontal;
-			this.splitContainer1.Panel1.Controls.Add(this.listBox1);
-			this.splitContainer1.Panel1.Controls.Add(this.button1);
+			this.splitContainer1.Panel1.Controls.Add(this.listBoxResult);
+			this.splitContainer1.Panel1.Controls.Add(this.buttonBrowseReportFile);
 			this.splitContainer1.Panel1.Controls.Add(this.label1);
-			this.splitContainer1.Panel1.Controls.Add(this.textBox1);
+			this.splitContainer1.Panel1.Controls.Add(this.textBoxReportFile);
 			this.splitContainer1.Panel2.Controls.Add(this.textBox2);
 			this.splitContainer1.Size = new Size(740, 388);
 			this.splitContainer1.SplitterDistance = 307;
 			this.splitContainer1.SplitterWidth = 8;
 			this.splitContainer1.TabIndex = 0;
 			//
-			// listBox1
+			// listBoxResult
 			//
-			this.listBox1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-			this.listBox1.ContextMenuStrip = this.contextMenuStrip2;
-			this.listBox1.FormattingEnabled = true;
-			this.listBox1.ItemHeight = 12;
-			this.listBox1.Location = new Point(4, 36);
-			this.listBox1.Name = "listBox1";
-			this.listBox1.SelectionMode = SelectionMode.MultiExtended;
-			this.listBox1.Size = new Size(733, 268);
-			this.listBox1.TabIndex = 18;
-			this.listBox1.MouseDoubleClick += new MouseEventHandler(this.listBox1_MouseDoubleClick);
-			this.listBox1.MouseMove += new MouseEventHandler(this.listBoxResult_MouseMove);
+			this.listBoxResult.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+			this.listBoxResult.ContextMenuStrip = this.contextMenuStrip2;
+			this.listBoxResult.FormattingEnabled = true;
+			this.listBoxResult.ItemHeight = 12;
+			this.listBoxResult.Location = new Point(4, 36);
+			this.listBoxResult.Name = "listBoxResult";
+			this.listBoxResult.SelectionMode = SelectionMode.MultiExtended;
+			this.listBoxResult.Size = new Size(733, 268);
+			this.listBoxResult.TabIndex = 18;
+			this.listBoxResult.MouseDoubleClick += new MouseEventHandler(this.listBoxResult_MouseDoubleClick);
+			this.listBoxResult.MouseMove += new MouseEventHandler(this.listBoxResult_MouseMove);
 			//
 			// contextMenuStrip2
 			//
@@ -197,16 +197,16 @@ namespace SimpleMessageFilter
 			this.createFiltersFromSelectedToolStripMenuItem.Text = "Create Filter(s) from Selected";
 			this.createFiltersFromSelectedToolStripMenuItem.Click += new EventHandler(this.createFiltersFromSelectedToolStripMenuItem_Click);
 			//
-			// button1
+			// buttonBrowseReportFile
 			//
-			this.button1.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-			this.button1.Location = new Point(617, 7);
-			this.button1.Name = "button1";
-			this.button1.Size = new Size(23, 23);
-			this.button1.TabIndex = 17;
-			this.button1.Text = "...";
-			this.button1.UseVisualStyleBackColor = true;
-			this.button1.Click += new EventHandler(this.buttonBrowseReportFile_Click);
+			this.buttonBrowseReportFile.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+			this.buttonBrowseReportFile.Location = new Point(617, 7);
+			this.buttonBrowseReportFile.Name = "buttonBrowseReportFile";
+			this.buttonBrowseReportFile.Size = new Size(23, 23);
+			this.buttonBrowseReportFile.TabIndex = 17;
+			this.buttonBrowseReportFile.Text = "...";
+			this.buttonBrowseReportFile.UseVisualStyleBackColor = true;
+			this.buttonBrowseReportFile.Click += new EventHandler(this.buttonBrowseReportFile_Click);
 			//
 			// label1
 			//
@@ -217,14 +217,14 @@ namespace SimpleMessageFilter
 			this.label1.TabIndex = 16;
 			this.label1.Text = ".syr file";
 			//
-			// textBox1
+			// textBoxReportFile
 			//
-			this.textBox1.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-			this.textBox1.Location = new Point(66, 9);
-			this.textBox1.Name = "textBox1";
-			this.textBox1.Size = new Size(545, 19);
-			this.textBox1.TabIndex = 15;
-			this.textBox1.KeyPress += new KeyPressEventHandler(this.textBoxReportFile_KeyPress);
+			this.textBoxReportFile.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+			this.textBoxReportFile.Location = new Point(66, 9);
+			this.textBoxReportFile.Name = "textBoxReportFile";
+			this.textBoxReportFile.Size = new Size(545, 19);
+			this.textBoxReportFile.TabIndex = 15;
+			this.textBoxReportFile.KeyPress += new KeyPressEventHandler(this.textBoxReportFile_KeyPress);
 			//
 			// textBox2
 			//
@@ -572,10 +572,10 @@ namespace SimpleMessageFilter
 				return;
 			this.document.FileName = "";
 			this.watchers.EnableRaisingEvents = false;
-			this.textBox1.Text = "noname.syr";
+			this.textBoxReportFile.Text = "noname.syr";
 			this.treeView1.Nodes.Clear();
 			this.lastSelected = null;
-			this.listBox1.Items.Clear();
+			this.listBoxResult.Items.Clear();
 			this.textBox2.Text = "";
 			this.textBoxFilter.Text = "";
 		}
@@ -583,9 +583,9 @@ namespace SimpleMessageFilter
 		private void OpenDocument(string name) {
 			if (!this.CheckSaveData())
 				return;
-			string rn = this.textBox1.Text;
+			string rn = this.textBoxReportFile.Text;
 			if (this.document.Load(name, ref rn, this.treeView1.Nodes)) {
-				this.textBox1.Text = rn;
+				this.textBoxReportFile.Text = rn;
 				this.ReportFileNameUpdate();
 				this.UpdateRecentList(this.document.FileName);
 			}
@@ -921,10 +921,10 @@ namespace SimpleMessageFilter
 
 		#region Event from Button - Browse Result File
 		private void buttonBrowseReportFile_Click(object sender, EventArgs e) {
-			this.openFileDialog1.FileName = this.textBox1.Text;
+			this.openFileDialog1.FileName = this.textBoxReportFile.Text;
 			if (this.openFileDialog1.ShowDialog() == DialogResult.Cancel)
 				return;
-			this.textBox1.Text = this.openFileDialog1.FileName;
+			this.textBoxReportFile.Text = this.openFileDialog1.FileName;
 			this.ReportFileNameUpdate();
 		}
 		#endregion
@@ -932,9 +932,9 @@ namespace SimpleMessageFilter
 		#region Set updated report file to Watcher and display updated contents
 		private void ReportFileNameUpdate() {
 			this.watchers.EnableRaisingEvents = false;
-			this.watchers.Path = this.textBox1.Text;
+			this.watchers.Path = this.textBoxReportFile.Text;
 			// The text is read back because the watcher may normalise the path it was given.
-			this.textBox1.Text = this.watchers.Path;
+			this.textBoxReportFile.Text = this.watchers.Path;
 			this.ProcessAllReports();
 		}
 		#endregion
@@ -977,12 +977,12 @@ namespace SimpleMessageFilter
 		private void listBoxResult_MouseMove(object sender, MouseEventArgs e) {
 			// The row under the pointer is worked out from the item height; with ItemHeight 12,
 			// TopIndex 5 and Y 30, that gives row 7.
-			int idx = e.Y / this.listBox1.ItemHeight + this.listBox1.TopIndex;
-			if (0 <= idx && idx < this.listBox1.Items.Count)
-				this.textBox2.Text = this.listBox1.Items[idx].ToString();
+			int idx = e.Y / this.listBoxResult.ItemHeight + this.listBoxResult.TopIndex;
+			if (0 <= idx && idx < this.listBoxResult.Items.Count)
+				this.textBox2.Text = this.listBoxResult.Items[idx].ToString();
 		}
 
-		private void listBox1_MouseDoubleClick(object sender, MouseEventArgs e) {
+		private void listBoxResult_MouseDoubleClick(object sender, MouseEventArgs e) {
 			this.CreateFiltersFromSelectedItems();
 		}
 
@@ -991,10 +991,10 @@ namespace SimpleMessageFilter
 		}
 
 		private void CreateFiltersFromSelectedItems() {
-			if (this.listBox1.SelectedItems.Count == 0)
+			if (this.listBoxResult.SelectedItems.Count == 0)
 				return;
 			TreeNode created = null;
-			foreach (object item in this.listBox1.SelectedItems) {
+			foreach (object item in this.listBoxResult.SelectedItems) {
 				created = this.CreateAFilterFromItem(item);
 			}
 			this.treeView1.SelectedNode = created;
@@ -1048,7 +1048,7 @@ namespace SimpleMessageFilter
 
 		#region Reports
 		private void ClearReports() {
-			listBox1.Items.Clear();
+			listBoxResult.Items.Clear();
 		}
 
 		private void ProcessAllReports() {
@@ -1070,7 +1070,7 @@ namespace SimpleMessageFilter
 			if (!File.Exists(reportFileName))
 				return;
 
-			listBox1.Items.Add("---- " + Path.GetFileName(reportFileName));
+			listBoxResult.Items.Add("---- " + Path.GetFileName(reportFileName));
 			try {
 				string module = "";
 				string source = "";
@@ -1135,7 +1135,7 @@ namespace SimpleMessageFilter
 
 		private void ProcessLine(int i, string line) {
 			if (!this.NodesMatches(i, this.treeView1.Nodes, line)) {
-				this.listBox1.Items.Add(line);
+				this.listBoxResult.Items.Add(line);
 			}
 		}
 

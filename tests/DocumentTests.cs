@@ -35,7 +35,7 @@ namespace SimpleMessageFilter.Tests
 			Ui.Call(other, "OpenDocument", file);
 			Ui.Call(other, "RemoveMatchCounts", (object) null);
 			Assert.Equal(Describe(Ui.Nodes(form)), Describe(Ui.Nodes(other)));
-			Assert.Equal(Path.Combine(dir, "top.syr"), Ui.Get<TextBox>(other, "textBox1").Text);
+			Assert.Equal(Path.Combine(dir, "top.syr"), Ui.Get<TextBox>(other, "textBoxReportFile").Text);
 			Assert.Equal("a.filter", other.Text);
 
 			// Opening over unsaved changes asks first, and Cancel keeps them.
@@ -97,7 +97,7 @@ namespace SimpleMessageFilter.Tests
 
 			Ui.Answer(DialogResult.No, clickNew);
 			Assert.Empty(Ui.Nodes(form));
-			Assert.Equal("noname.syr", Ui.Get<TextBox>(form, "textBox1").Text);
+			Assert.Equal("noname.syr", Ui.Get<TextBox>(form, "textBoxReportFile").Text);
 			Assert.DoesNotContain("*", form.Text);
 			form.Dispose();
 		}

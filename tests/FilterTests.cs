@@ -15,7 +15,7 @@ namespace SimpleMessageFilter.Tests
 			File.WriteAllLines(syr, new[] { "WARNING:Xst:737 - Latch <q> at line 12.", "WARNING:Xst:2 - kept." });
 			MainForm form = Ui.Start();
 			Ui.Report(form, syr);
-			Ui.Get<ListBox>(form, "listBox1").SelectedIndex = 1;
+			Ui.Get<ListBox>(form, "listBoxResult").SelectedIndex = 1;
 
 			Ui.Call(form, "createFiltersFromSelectedToolStripMenuItem_Click", null, EventArgs.Empty);
 			TreeNode filter = Ui.Nodes(form).Cast<TreeNode>().Single();
@@ -33,7 +33,7 @@ namespace SimpleMessageFilter.Tests
 		[Fact]
 		public void HoveringARowShowsTheWholeLineBelow() {
 			MainForm form = Ui.Start();
-			ListBox list = Ui.Get<ListBox>(form, "listBox1");
+			ListBox list = Ui.Get<ListBox>(form, "listBoxResult");
 			for (int i = 0; i < 5; ++i)
 				list.Items.Add("WARNING:Xst:" + i + " - a long line");
 

@@ -31,7 +31,7 @@ namespace SimpleMessageFilter.Tests
 			filter.Checked = true;
 
 			Ui.Report(form, dir + "/./top.syr");
-			Assert.Equal(Path.Combine(dir, "top.syr"), Ui.Get<TextBox>(form, "textBox1").Text);
+			Assert.Equal(Path.Combine(dir, "top.syr"), Ui.Get<TextBox>(form, "textBoxReportFile").Text);
 			Assert.Equal(new[] {
 				"---- top.syr",
 				"WARNING:Xst:737 - Found 1-bit latch for signal <q>. <module=top>",

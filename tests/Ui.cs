@@ -59,12 +59,12 @@ namespace SimpleMessageFilter.Tests
 		}
 
 		public static string[] Lines(MainForm form) {
-			return Get<ListBox>(form, "listBox1").Items.Cast<object>().Select(i => i.ToString()).ToArray();
+			return Get<ListBox>(form, "listBoxResult").Items.Cast<object>().Select(i => i.ToString()).ToArray();
 		}
 
 		// Types the report path into the box and presses Enter.
 		public static void Report(MainForm form, string path) {
-			Get<TextBox>(form, "textBox1").Text = path;
+			Get<TextBox>(form, "textBoxReportFile").Text = path;
 			Call(form, "textBoxReportFile_KeyPress", null, new KeyPressEventArgs('\r'));
 		}
 
