@@ -650,10 +650,9 @@ namespace SimpleMessageFilter
 		private void recentToolStripMenuItem_DropDownOpening(object sender, EventArgs e) {
 			this.recentToolStripMenuItem.DropDownItems.Clear();
 			foreach (string project in RecentProjects.Projects) {
-				string target = project;
 				this.recentToolStripMenuItem.DropDownItems
 					.Add(project).Click += (ss, ee) => {
-						this.OpenDocument(target);
+						this.OpenDocument(project);
 					};
 			}
 		}
@@ -879,7 +878,7 @@ namespace SimpleMessageFilter
 
 		private void CancelFilterText(KeyPressEventArgs e) {
 			if (this.lastSelected != null &&
-					e.KeyChar == (char) 27 &&
+					e.KeyChar == (char) Keys.Escape &&
 					this.textBoxFilter.Text != this.lastSelected.ToolTipText) {
 				if (MessageBox.Show("Cancel editing?", "Question", MessageBoxButtons.YesNo)
 						== DialogResult.Yes)
